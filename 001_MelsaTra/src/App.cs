@@ -41,7 +41,7 @@ namespace MelsaTra
 			Icon = new FileImageSource { File = "icon.png" }
 		};
 
-		public static readonly EndpointAddress EndPoint2 = new EndpointAddress("https://webservices.fleetportal.example/Service1.svc");
+		public static readonly EndpointAddress EndPoint2 = new EndpointAddress(Environment.GetEnvironmentVariable("MELSATRA_SERVICE_URL") ?? "https://webservices.fleetportal.example/Service1.svc");
 
 		public static fleetService.Service1Client client;
 		static AutoResetEvent _messageReceived;

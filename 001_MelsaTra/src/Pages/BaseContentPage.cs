@@ -1,5 +1,4 @@
 using System;
-using MelsaTra.HP;
 using Newtonsoft.Json;
 using Xamarin.Forms;
 namespace MelsaTra.Pages

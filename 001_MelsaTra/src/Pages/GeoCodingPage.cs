@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using MelsaTra.HP;
 using Newtonsoft.Json;
 using Xamarin.Forms;
 using Xamarin.Forms.Maps;
