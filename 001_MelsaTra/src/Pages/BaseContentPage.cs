@@ -86,8 +86,8 @@ namespace MelsaTra.Pages
                 await DisplayAlert(ex.Message, "", "OK");
             }
             // isLoggedIn is set only when a saved key exists, so a fresh start always lands on the
-            // login page.
-            if (!AppVars.isLoggedIn)
+            // login page; one already pushed (after "inv") is not pushed again.
+            if (!AppVars.isLoggedIn && Navigation.ModalStack.Count == 0)
             {
                 await Navigation.PushModalAsync(new LoginPage
                 {

@@ -26,16 +26,16 @@ namespace MelsaTra.Pages
             };
             reportButton.Clicked += async (sender, args) =>
             {
-                // This page is popped before the report is pushed, so Back from the report goes to
+                // This page is removed once the report is pushed, so Back from the report goes to
                 // the list, not to this form. No check is made that the start date is on or before
                 // the end date.
-                await Navigation.PopAsync();
                 var nextPage = new PositionHistoryPage(trailerId, vehicleId, fromDate.Date, toDate.Date, granBar.Value)
                 {
                     Title = "Position History"
                 };
 
                 await Navigation.PushAsync(nextPage);
+                Navigation.RemovePage(this);
             };
 
             var stackLayout = new StackLayout

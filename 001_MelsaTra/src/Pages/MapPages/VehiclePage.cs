@@ -79,9 +79,7 @@ namespace MelsaTra.Pages.MapPages
 
                             var selectedVehicleId = ((decoratedClass)e.Item).id;
 
-                            // Passes "tra" as the type, as the trailer list does, even though this
-                            // is a vehicle.
-                            var setAlarmPage = new GeoCodingPage(selectedVehicleId, "tra");
+                            var setAlarmPage = new GeoCodingPage(selectedVehicleId, "veh");
                             await Navigation.PushAsync(setAlarmPage);
                             break;
                         }
