@@ -2,7 +2,6 @@
 // calls. The platform's FormsMaps.Init sets the geocoding function, as the real platform code does.
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Threading.Tasks;
 
 namespace Xamarin.Forms.Maps

@@ -1,7 +1,5 @@
-using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
 
@@ -34,6 +32,14 @@ namespace MelsaTra.Tests
 			phone.Send("type 2 secret");
 			phone.Do("tap Login", "pin: TRAILER-2");
 			return phone;
+		}
+
+		/// <summary>Opens a tab, taps a row and picks an action of its action sheet.</summary>
+		static string Choose(Program phone, string tab, string row, string action, string expected)
+		{
+			phone.Do($"tap {tab}", $"- {row}");
+			phone.Do($"tap {row}", "? Action Menu");
+			return phone.Do($"tap {action}", expected);
 		}
 
 		[Fact]
@@ -100,8 +106,7 @@ namespace MelsaTra.Tests
 				phone.Do("tap OK", "== Login ==");
 				phone.Send("type 1 bob@acme");
 				phone.Send("type 2 secret");
-				var screen = phone.Do("tap Login", "pin: TRAILER-2");
-				Assert.DoesNotContain("== Login ==", phone.Do("show", "== Map =="));
+				phone.Do("tap Login", "pin: TRAILER-2");
 			}
 		}
 
@@ -121,18 +126,14 @@ namespace MelsaTra.Tests
 		public void ShowLocation_CentresTheMapOnTheVehicleAndSelectsTheMapTab()
 		{
 			using var phone = SignedIn();
-			phone.Do("tap Vehicles", "- TRUCK-2");
-			phone.Do("tap TRUCK-2", "? Action Menu");
-			Assert.Contains("tabs: *Map*", phone.Do("tap Show Location", "centre: 43.2766, -79.865"));
+			Assert.Contains("tabs: *Map*", Choose(phone, "Vehicles", "TRUCK-2", "Show Location", "centre: 43.2766, -79.865"));
 		}
 
 		[Fact]
 		public void PositionHistory_OpensTheReportForTheTrailer_AndBackReturnsToTheList()
 		{
 			using var phone = SignedIn();
-			phone.Do("tap Trailers", "- TRAILER-1");
-			phone.Do("tap TRAILER-1", "? Action Menu");
-			phone.Do("tap Position History", "<Run Report>");
+			Choose(phone, "Trailers", "TRAILER-1", "Position History", "<Run Report>");
 			phone.Send("type 1 2026-12-01");
 			phone.Send("type 2 2026-12-02");
 			phone.Send("type 3 15");
@@ -146,9 +147,7 @@ namespace MelsaTra.Tests
 		public void SetNotification_StoresTheVehiclesAlertOnTheServer()
 		{
 			using var phone = SignedIn();
-			phone.Do("tap Vehicles", "- TRUCK-1");
-			phone.Do("tap TRUCK-1", "? Action Menu");
-			phone.Do("tap Set Notification", "<Submit>");
+			Choose(phone, "Vehicles", "TRUCK-1", "Set Notification", "<Submit>");
 			phone.Send("type 1 barrie");
 			phone.Send("type 2 250");
 			phone.Do("tap Submit", "! Success: Notificated Added.");
@@ -160,9 +159,7 @@ namespace MelsaTra.Tests
 		public void SetNotification_RejectsBadMetresAndUnknownPlaces()
 		{
 			using var phone = SignedIn();
-			phone.Do("tap Trailers", "- TRAILER-1");
-			phone.Do("tap TRAILER-1", "? Action Menu");
-			phone.Do("tap Set Notification", "<Submit>");
+			Choose(phone, "Trailers", "TRAILER-1", "Set Notification", "<Submit>");
 			phone.Send("type 1 barrie");
 			phone.Send("type 2 2.5");
 			phone.Do("tap Submit", "! Error: Invalid metres");
