@@ -31,9 +31,9 @@ namespace Android
 		public static bool OnUiThread => Thread.CurrentThread == uiThread;
 
 		/// <summary>Starts the launcher activity of the app and runs the typed commands until quit.</summary>
-		public static void Run(Assembly app, TextReader commands)
+		public static void Run(Assembly package, TextReader commands)
 		{
-			apk = app;
+			apk = package;
 			uiThread = new Thread(Loop) { IsBackground = true };
 			uiThread.Start();
 			Post(Launch);
