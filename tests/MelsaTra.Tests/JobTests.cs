@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Text.RegularExpressions;
@@ -139,7 +140,8 @@ namespace MelsaTra.Tests
 			phone.Send("type 3 15");
 			var report = phone.Do("tap Run Report", "web: ");
 			var key = Regex.Match(server.Server.Expect("getConsumerKey bob@acme"), @"push=\S* -> (\w+)").Groups[1].Value;
-			Assert.Matches($@"web: https://www\.fleetportal\.example/appPages/appPositionHistory\.aspx\?appKey={key}&fromDate=12/01/2026%2000:00:00&toDate=12/02/2026%2000:00:00&granularity=15&trailerId=TRAILER-1", report);
+			string Day(int day) => new DateTime(2026, 12, day).ToString().Replace(" ", "%20");
+			Assert.Contains($"web: https://www.fleetportal.example/appPages/appPositionHistory.aspx?appKey={key}&fromDate={Day(1)}&toDate={Day(2)}&granularity=15&trailerId=TRAILER-1", report);
 			Assert.Contains("== Trailers ==", phone.Do("back", "== "));
 		}
 
