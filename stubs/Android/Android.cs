@@ -28,7 +28,7 @@ namespace Android.App
 	public class Service : Content.Context { }
 
 	[Flags]
-	public enum NotificationDefaults { Sound = 1, Vibrate = 2, Lights = 4, All = -1 }
+	public enum NotificationDefaults { Sound = 1 }
 
 	public class Notification
 	{

@@ -33,7 +33,7 @@ namespace Xamarin.Forms.Maps
 		public static MapSpan FromCenterAndRadius(Position center, Distance radius) => new MapSpan { Center = center, Radius = radius };
 	}
 
-	public enum PinType { Generic, Place, SavedPin, SearchResult }
+	public enum PinType { SavedPin = 2 }
 
 	public class Pin
 	{
