@@ -25,6 +25,21 @@ namespace MelsaTra.Tests
 			["MELSATRA_SERVICE_URL"] = server.Url,
 		});
 
+		/// <summary>Runs the steps with one change made to the server's data, then puts the data back.</summary>
+		void WithChangedData(string from, string to, Action steps)
+		{
+			var original = File.ReadAllText(server.DataFile);
+			try
+			{
+				File.WriteAllText(server.DataFile, original.Replace(from, to));
+				steps();
+			}
+			finally
+			{
+				File.WriteAllText(server.DataFile, original);
+			}
+		}
+
 		Program SignedIn(string data = null)
 		{
 			var phone = Launch(data ?? NewFolder());
@@ -128,6 +143,12 @@ namespace MelsaTra.Tests
 		{
 			using var phone = SignedIn();
 			Assert.Contains("tabs: *Map*", Choose(phone, "Vehicles", "TRUCK-2", "Show Location", "centre: 43.2766, -79.865"));
+			WithChangedData("\"lat\": 44.3894", "\"lat\": null", () =>
+			{
+				phone.Do("menu", "- Refresh");
+				phone.Do("tap Refresh", "centre: 43.6453, -79.3806");
+				Choose(phone, "Trailers", "TRAILER-1", "Show Location", "tabs: *Map*");
+			});
 		}
 
 		[Fact]
@@ -177,17 +198,11 @@ namespace MelsaTra.Tests
 		{
 			using var phone = SignedIn();
 			phone.Do("tap Vehicles", "62 | Union Station, Toronto (#FF5CF53D)");
-			var original = File.ReadAllText(server.DataFile);
-			try
+			WithChangedData("\"spd\": 62", "\"spd\": 3", () =>
 			{
-				File.WriteAllText(server.DataFile, original.Replace("\"spd\": 62", "\"spd\": 3"));
 				phone.Do("menu", "- Refresh");
 				Assert.Contains("3 | Union Station, Toronto (#FFFFDD33)", phone.Do("tap Refresh", "(#FFFFDD33)"));
-			}
-			finally
-			{
-				File.WriteAllText(server.DataFile, original);
-			}
+			});
 		}
 
 		[Fact]

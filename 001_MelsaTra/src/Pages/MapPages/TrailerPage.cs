@@ -50,11 +50,11 @@ namespace MelsaTra.Pages.MapPages
                             var selectedTrailerId = ((decoratedClass)e.Item).id;
 
                             // The loop does not stop at a match, so if an id appears twice the map
-                            // ends centred on the last match. A null lat or lon throws here,
-                            // unlike in addLocs.
+                            // ends centred on the last match. An entry with a null lat or lon is
+                            // passed over.
                             for (var i = 0; i < AppVars.locs.Count; i++)
                             {
-                                if (AppVars.locs[i].id == selectedTrailerId && AppVars.locs[i].type == "tra")
+                                if (AppVars.locs[i].id == selectedTrailerId && AppVars.locs[i].type == "tra" && AppVars.locs[i].lat != null && AppVars.locs[i].lon != null)
                                 {
                                     App.mapPage.centerMap(new Position((double)AppVars.locs[i].lat, (double)AppVars.locs[i].lon));
                                 }

@@ -49,10 +49,11 @@ namespace MelsaTra.Pages.MapPages
 
                             for (var i = 0; i < AppVars.locs.Count; i++)
                             {
-                                if (AppVars.locs[i].id == selectedVehilceId && AppVars.locs[i].type == "veh")
+                                if (AppVars.locs[i].id == selectedVehilceId && AppVars.locs[i].type == "veh" && AppVars.locs[i].lat != null && AppVars.locs[i].lon != null)
                                 {
                                     // Same centring as the trailer list. Every matching entry
-                                    // recentres in turn, and a null coordinate throws.
+                                    // recentres in turn, and one with a null coordinate is passed
+                                    // over.
                                     App.mapPage.centerMap(new Position((double)AppVars.locs[i].lat, (double)AppVars.locs[i].lon));
                                 }
 
