@@ -106,7 +106,8 @@ namespace Xamarin
 		public static void Init(Context activity, Bundle bundle)
 		{
 			var places = File.ReadAllLines(Path.Combine(AppContext.BaseDirectory, "places.txt")).Select(line => line.Split(';'));
-			Geocoder.GetPositionsForAddressAsyncFunc = address => Task.FromResult(places
+			// As on Android, a null address is refused; an empty one matches nothing.
+			Geocoder.GetPositionsForAddressAsyncFunc = address => address == null ? throw new ArgumentNullException(nameof(address)) : Task.FromResult(places
 				.Where(place => !string.IsNullOrEmpty(address) && place[0].IndexOf(address, StringComparison.OrdinalIgnoreCase) >= 0)
 				.Select(place => new Position(double.Parse(place[1], System.Globalization.CultureInfo.InvariantCulture), double.Parse(place[2], System.Globalization.CultureInfo.InvariantCulture))));
 		}

@@ -183,6 +183,9 @@ namespace MelsaTra.Tests
 		{
 			using var phone = SignedIn();
 			Choose(phone, "Trailers", "TRAILER-1", "Set Notification", "<Submit>");
+			phone.Send("type 2 100");
+			phone.Do("tap Submit", "! Error: No Locations found");
+			phone.Send("tap OK");
 			phone.Send("type 1 barrie");
 			phone.Send("type 2 2.5");
 			phone.Do("tap Submit", "! Error: Invalid metres");

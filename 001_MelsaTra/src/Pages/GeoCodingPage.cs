@@ -44,8 +44,8 @@ namespace MelsaTra.Pages
                 
          
                     // Runs only after the distance is valid, so a bad number never triggers a
-                    // geocoding lookup.
-                    IEnumerable<Position> approximateLocations = await geoCoder.GetPositionsForAddressAsync(placeAddress.Text);
+                    // geocoding lookup. An address never typed is looked up as an empty one.
+                    IEnumerable<Position> approximateLocations = await geoCoder.GetPositionsForAddressAsync(placeAddress.Text ?? "");
 
                 // An address with no match is reported; otherwise the first returned position is
                 // used and any further matches are ignored.
