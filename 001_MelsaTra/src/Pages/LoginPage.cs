@@ -74,7 +74,7 @@ namespace MelsaTra.Pages
 						showError ("No vehicle found");
 						break;
 					case "noDrv":
-						showError ("No vehicle found");
+						showError ("No driver found");
 						break;
 					default:
 						AppVars.key = serverResult;
