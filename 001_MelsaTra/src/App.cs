@@ -106,18 +106,23 @@ namespace MelsaTra
 
 
 		/// <summary>
-		/// Wraps the event-based call in a Task. An error wins over cancellation, and only a clean
-		/// completion yields e.Result.
+		/// Wraps the event-based call in a Task. Each call's handler takes only its own reply and then
+		/// unsubscribes. A failed call yields "unsuccessful", as the callers expect; an error wins over
+		/// cancellation, and only a clean completion yields e.Result.
 		/// </summary>
 		public static Task<string> sendLoginMessage (string username, string password)
 		{
 			var tcs = new TaskCompletionSource<string>();
-			client.getConsumerKeyAsync(username, password, AppVars.appName, Device.OS.ToString (), AppVars.pushDeviceId);
+			client.getConsumerKeyAsync(username, password, AppVars.appName, Device.OS.ToString (), AppVars.pushDeviceId, tcs);
 
-			client.getConsumerKeyCompleted += (object sender, getConsumerKeyCompletedEventArgs e) =>
+			EventHandler<getConsumerKeyCompletedEventArgs> handler = null;
+			client.getConsumerKeyCompleted += handler = (object sender, getConsumerKeyCompletedEventArgs e) =>
 			{
+				if(e.UserState != tcs)
+					return;
+				client.getConsumerKeyCompleted -= handler;
 				if(e.Error != null)
-					tcs.TrySetException(e.Error);
+					tcs.TrySetResult("unsuccessful");
 				else if(e.Cancelled)
 					tcs.TrySetCanceled();
 				else
@@ -130,12 +135,16 @@ namespace MelsaTra
 		public static Task<string> getLocations()
 		{
 			var tcs = new TaskCompletionSource<string>();
-			client.getLocationsAsync(AppVars.key);
+			client.getLocationsAsync(AppVars.key, tcs);
 
-			client.getLocationsCompleted  += (object sender, getLocationsCompletedEventArgs e) =>
+			EventHandler<getLocationsCompletedEventArgs> handler = null;
+			client.getLocationsCompleted  += handler = (object sender, getLocationsCompletedEventArgs e) =>
 			{   
+				if(e.UserState != tcs)
+					return;
+				client.getLocationsCompleted -= handler;
 				if(e.Error != null)
-					tcs.TrySetException(e.Error);
+					tcs.TrySetResult("unsuccessful");
 				else if(e.Cancelled)
 					tcs.TrySetCanceled();
 				else
@@ -151,9 +160,13 @@ namespace MelsaTra
 				
 			if (!Current.Properties.ContainsKey ("pushToken"))
 			{
-				// The token is stored locally before the server update is awaited.
+				if (string.IsNullOrEmpty(token))
+					return;
+				// The token is stored locally before the server update is awaited, and dropped
+				// again if the server cannot be reached, so a later call sends it.
 				Current.Properties ["pushToken"] = token;
-				await App.updatePushToken("", token);
+				if (await App.updatePushToken("", token) == "unsuccessful")
+					Current.Properties.Remove ("pushToken");
 			}
 			else
 			{
@@ -164,7 +177,8 @@ namespace MelsaTra
 				if (pushToken != token && !string.IsNullOrEmpty(token))
 				{
 					Current.Properties ["pushToken"] = token;
-					await updatePushToken(pushToken, token);
+					if (await updatePushToken(pushToken, token) == "unsuccessful")
+						Current.Properties ["pushToken"] = pushToken;
 				}
 			}
 		}
@@ -173,11 +187,15 @@ namespace MelsaTra
 		{
 			var tcs = new TaskCompletionSource<string>();
 			try{
-				client.AddNotificationAsync(AppVars.key, lat, lon, Convert.ToDouble(met), equipment, equipmentId);
-				client.AddNotificationCompleted += (object sender, AddNotificationCompletedEventArgs e) =>
+				client.AddNotificationAsync(AppVars.key, lat, lon, Convert.ToDouble(met), equipment, equipmentId, tcs);
+				EventHandler<AddNotificationCompletedEventArgs> handler = null;
+				client.AddNotificationCompleted += handler = (object sender, AddNotificationCompletedEventArgs e) =>
 				{
+					if (e.UserState != tcs)
+						return;
+					client.AddNotificationCompleted -= handler;
 					if (e.Error != null)
-						tcs.TrySetException(e.Error);
+						tcs.TrySetResult("unsuccessful");
 					else if (e.Cancelled)
 						tcs.TrySetCanceled();
 					else
@@ -186,6 +204,7 @@ namespace MelsaTra
 			}
 			catch(Exception ex){
 				AppVars.returnStr = "unsuccessful";
+				tcs.TrySetResult(AppVars.returnStr);
 			}
 			return tcs.Task;
 		}
@@ -194,12 +213,16 @@ namespace MelsaTra
 		{
 			var tcs = new TaskCompletionSource<string>();
 			try{
-				client.changePushTokenAsync(AppVars.key, Device.OS.ToString(), newToken);
-				client.changePushTokenCompleted += (object sender, changePushTokenCompletedEventArgs e) =>
+				client.changePushTokenAsync(AppVars.key, Device.OS.ToString(), newToken, tcs);
+				EventHandler<changePushTokenCompletedEventArgs> handler = null;
+				client.changePushTokenCompleted += handler = (object sender, changePushTokenCompletedEventArgs e) =>
 				{
 
+					if(e.UserState != tcs)
+						return;
+					client.changePushTokenCompleted -= handler;
 					if(e.Error!=null)
-						tcs.TrySetException(e.Error);
+						tcs.TrySetResult("unsuccessful");
 					else if(e.Cancelled)
 						tcs.TrySetCanceled();
 					else
@@ -209,6 +232,7 @@ namespace MelsaTra
 			catch(Exception ex)
 			{
 				AppVars.returnStr="unsuccessful";
+				tcs.TrySetResult(AppVars.returnStr);
 			}
 			return tcs.Task;
 		}	

@@ -19,11 +19,14 @@ namespace MelsaTra.Tests
 
 		static string NewFolder() => Directory.CreateTempSubdirectory().FullName;
 
-		Program Launch(string data) => new Program("DeviceHost.dll", "", new Dictionary<string, string>
+		Program Launch(string data, string url = null) => new Program("DeviceHost.dll", "", new Dictionary<string, string>
 		{
 			["MELSATRA_DEVICE_DATA"] = data,
-			["MELSATRA_SERVICE_URL"] = server.Url,
+			["MELSATRA_SERVICE_URL"] = url ?? server.Url,
 		});
+
+		/// <summary>A service address where no server answers.</summary>
+		static string Unreachable() => $"https://localhost:{FleetServer.FreePort()}/Service1.svc";
 
 		/// <summary>Runs the steps with one change made to the server's data, then puts the data back.</summary>
 		void WithChangedData(string from, string to, Action steps)
@@ -100,6 +103,11 @@ namespace MelsaTra.Tests
 			phone.Send("type 1 ann@emptyco");
 			phone.Send("type 2 secret");
 			Assert.Contains("(error: No vehicle found)", phone.Do("tap Login", "(error:"));
+			using var offline = Launch(NewFolder(), Unreachable());
+			offline.Expect("<Login>");
+			offline.Send("type 1 bob@acme");
+			offline.Send("type 2 secret");
+			Assert.Contains("(error: Server cannot be reached. Please try again in a few seconds.)", offline.Do("tap Login", "(error:"));
 		}
 
 		[Fact]
@@ -242,7 +250,7 @@ namespace MelsaTra.Tests
 		}
 
 		[Fact]
-		public void PushToken_OnRestartOnlyAChangedTokenIsSent()
+		public void PushToken_OnRestartOnlyAChangedTokenIsSent_AndOneTheServerDidNotGetIsNotKept()
 		{
 			var data = NewFolder();
 			using (var phone = SignedIn(data))
@@ -257,6 +265,15 @@ namespace MelsaTra.Tests
 			var sent = Regex.Matches(server.Server.Expect("changePushToken"), @"changePushToken bob@acme Android token=(\S+)");
 			Assert.Single(sent);
 			Assert.NotEqual(first, sent[0].Groups[1].Value);
+			using (var phone = Launch(data, Unreachable()))
+			{
+				phone.Expect("! Error: Server cannot be reached");
+				// Refresh's own failed call comes after the failed token call.
+				phone.Do("menu", "- Refresh");
+				phone.Do("tap Refresh", "! Error: Server cannot be reached");
+				phone.Quit();
+			}
+			Assert.Contains($"\"pushToken\":\"{sent[0].Groups[1].Value}\"", File.ReadAllText(Path.Combine(data, "properties.json")));
 		}
 
 		[Fact]

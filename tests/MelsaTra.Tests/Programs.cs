@@ -95,13 +95,20 @@ namespace MelsaTra.Tests
 		public FleetServer()
 		{
 			File.Copy(Path.Combine(AppContext.BaseDirectory, "fleet.json"), DataFile);
+			var port = FreePort();
+			Url = $"https://localhost:{port}/Service1.svc";
+			Server = new Program("FleetService.dll", $"--urls https://localhost:{port} --data {DataFile}", new Dictionary<string, string>());
+			Server.Expect("Now listening on");
+		}
+
+		/// <summary>A localhost port that nothing listens on.</summary>
+		public static int FreePort()
+		{
 			var listener = new TcpListener(IPAddress.Loopback, 0);
 			listener.Start();
 			var port = ((IPEndPoint)listener.LocalEndpoint).Port;
 			listener.Stop();
-			Url = $"https://localhost:{port}/Service1.svc";
-			Server = new Program("FleetService.dll", $"--urls https://localhost:{port} --data {DataFile}", new Dictionary<string, string>());
-			Server.Expect("Now listening on");
+			return port;
 		}
 
 		public void Dispose() => Server.Dispose();

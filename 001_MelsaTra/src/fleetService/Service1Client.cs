@@ -27,24 +27,24 @@ namespace MelsaTra.fleetService
 			return opening = Task.Factory.FromAsync(((ICommunicationObject)this).BeginOpen(null, null), ((ICommunicationObject)this).EndOpen);
 		}
 
-		public void getConsumerKeyAsync(string username, string password, string appName, string os, string pushDeviceId)
+		public void getConsumerKeyAsync(string username, string password, string appName, string os, string pushDeviceId, object userState)
 		{
-			Invoke(() => Channel.getConsumerKey(username, password, appName, os, pushDeviceId), (r, e, c) => getConsumerKeyCompleted?.Invoke(this, new getConsumerKeyCompletedEventArgs(r, e, c)));
+			Invoke(() => Channel.getConsumerKey(username, password, appName, os, pushDeviceId), (r, e, c) => getConsumerKeyCompleted?.Invoke(this, new getConsumerKeyCompletedEventArgs(r, e, c, userState)));
 		}
 
-		public void getLocationsAsync(string key)
+		public void getLocationsAsync(string key, object userState)
 		{
-			Invoke(() => Channel.getLocations(key), (r, e, c) => getLocationsCompleted?.Invoke(this, new getLocationsCompletedEventArgs(r, e, c)));
+			Invoke(() => Channel.getLocations(key), (r, e, c) => getLocationsCompleted?.Invoke(this, new getLocationsCompletedEventArgs(r, e, c, userState)));
 		}
 
-		public void AddNotificationAsync(string key, double lat, double lon, double met, string equipment, string equipmentId)
+		public void AddNotificationAsync(string key, double lat, double lon, double met, string equipment, string equipmentId, object userState)
 		{
-			Invoke(() => Channel.AddNotification(key, lat, lon, met, equipment, equipmentId), (r, e, c) => AddNotificationCompleted?.Invoke(this, new AddNotificationCompletedEventArgs(r, e, c)));
+			Invoke(() => Channel.AddNotification(key, lat, lon, met, equipment, equipmentId), (r, e, c) => AddNotificationCompleted?.Invoke(this, new AddNotificationCompletedEventArgs(r, e, c, userState)));
 		}
 
-		public void changePushTokenAsync(string key, string os, string token)
+		public void changePushTokenAsync(string key, string os, string token, object userState)
 		{
-			Invoke(() => Channel.changePushToken(key, os, token), (r, e, c) => changePushTokenCompleted?.Invoke(this, new changePushTokenCompletedEventArgs(r, e, c)));
+			Invoke(() => Channel.changePushToken(key, os, token), (r, e, c) => changePushTokenCompleted?.Invoke(this, new changePushTokenCompletedEventArgs(r, e, c, userState)));
 		}
 
 		void Invoke(Func<string> call, Action<string, Exception, bool> completed)
@@ -59,7 +59,7 @@ namespace MelsaTra.fleetService
 	{
 		readonly string result;
 
-		public ResultCompletedEventArgs(string result, Exception error, bool cancelled) : base(error, cancelled, null)
+		public ResultCompletedEventArgs(string result, Exception error, bool cancelled, object userState) : base(error, cancelled, userState)
 		{
 			this.result = result;
 		}
@@ -72,21 +72,21 @@ namespace MelsaTra.fleetService
 
 	public class getConsumerKeyCompletedEventArgs : ResultCompletedEventArgs
 	{
-		public getConsumerKeyCompletedEventArgs(string result, Exception error, bool cancelled) : base(result, error, cancelled) { }
+		public getConsumerKeyCompletedEventArgs(string result, Exception error, bool cancelled, object userState) : base(result, error, cancelled, userState) { }
 	}
 
 	public class getLocationsCompletedEventArgs : ResultCompletedEventArgs
 	{
-		public getLocationsCompletedEventArgs(string result, Exception error, bool cancelled) : base(result, error, cancelled) { }
+		public getLocationsCompletedEventArgs(string result, Exception error, bool cancelled, object userState) : base(result, error, cancelled, userState) { }
 	}
 
 	public class AddNotificationCompletedEventArgs : ResultCompletedEventArgs
 	{
-		public AddNotificationCompletedEventArgs(string result, Exception error, bool cancelled) : base(result, error, cancelled) { }
+		public AddNotificationCompletedEventArgs(string result, Exception error, bool cancelled, object userState) : base(result, error, cancelled, userState) { }
 	}
 
 	public class changePushTokenCompletedEventArgs : ResultCompletedEventArgs
 	{
-		public changePushTokenCompletedEventArgs(string result, Exception error, bool cancelled) : base(result, error, cancelled) { }
+		public changePushTokenCompletedEventArgs(string result, Exception error, bool cancelled, object userState) : base(result, error, cancelled, userState) { }
 	}
 }
