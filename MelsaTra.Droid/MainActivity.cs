@@ -118,12 +118,11 @@ namespace MelsaTra.Droid
 
                     // BigTextStyle lets a long message expand past the single collapsed line of
                     // content text.
-                    var b = new Notification.BigTextStyle();
+                    var bigTextStyle = new Notification.BigTextStyle();
 
-                    string txt1 = message;
-                    b.BigText(txt1);
-                    b.SetSummaryText(subTitle);
-                    notificationBuilder.SetStyle(b);
+                    bigTextStyle.BigText(message);
+                    bigTextStyle.SetSummaryText(subTitle);
+                    notificationBuilder.SetStyle(bigTextStyle);
 
                     NotificationManager notificationManager = (NotificationManager)GetSystemService(Context.NotificationService);
                     // Each message gets a new id, so earlier notifications stay visible instead of

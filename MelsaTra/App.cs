@@ -53,8 +53,7 @@ namespace MelsaTra
 
 			binding.Name = "basicHttpBinding";
 			binding.MaxBufferSize = int.MaxValue;
-			// This equals int.MaxValue, so it matches MaxBufferSize above.
-			binding.MaxReceivedMessageSize = 2147483647;
+			binding.MaxReceivedMessageSize = int.MaxValue;
 
 
 			// One 30-second limit is shared by the send, open and receive steps.

@@ -23,10 +23,6 @@ namespace MelsaTra.Pages
                     AppVars.isLoggedIn = true;
                     AppVars.key = Application.Current.Properties["appKey"] as string;
                     AppVars.username = Application.Current.Properties["username"] as string;
-                    if (Application.Current.Properties.ContainsKey("pushToken"))
-                    {
-                        var v = Application.Current.Properties["pushToken"] as string;
-                    }
                     // The reply is either a sentinel ("unsuccessful", "inv") or a JSON array of
                     // locations, so the sentinels are tested before parsing.
                     string ret = await App.getLocations();
