@@ -18,7 +18,7 @@ namespace MelsaTra.Pages
 		public Entry password = new Entry { Placeholder = "Password", IsPassword = true };
 		public LoginPage()
 		{
-			var s = new ActivityIndicator { IsEnabled = true, VerticalOptions = LayoutOptions.FillAndExpand, HorizontalOptions = LayoutOptions.FillAndExpand, IsVisible = false };
+			var activityIndicator = new ActivityIndicator { IsEnabled = true, VerticalOptions = LayoutOptions.FillAndExpand, HorizontalOptions = LayoutOptions.FillAndExpand, IsVisible = false };
 			loginBtn.Clicked += async (sender, args) => 
 			{
 				if(string.IsNullOrEmpty(username.Text))
@@ -124,7 +124,7 @@ namespace MelsaTra.Pages
 			layout.Children.Add (username);
 			layout.Children.Add(password);
 			layout.Children.Add (loginBtn);
-			layout.Children.Add (s);
+			layout.Children.Add (activityIndicator);
 			Content = layout;
 		}
 

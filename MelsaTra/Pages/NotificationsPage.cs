@@ -9,12 +9,12 @@ namespace MelsaTra.Pages
 			Title = "Notifications";
 			// Bound directly to AppVars.notifs; each item needs "message" and "dt" properties for
 			// the labels.
-			var l = new ListView {
+			var listView = new ListView {
 				ItemsSource = AppVars.notifs,
 				ItemTemplate = new DataTemplate(() =>
 					{
-						var nameLbl = new Label {FontSize=20, FontAttributes = FontAttributes.Bold}; 
-						nameLbl.SetBinding(Label.TextProperty, "message");
+						var messageLbl = new Label {FontSize=20, FontAttributes = FontAttributes.Bold}; 
+						messageLbl.SetBinding(Label.TextProperty, "message");
 						var dateLbl = new Label(); 
 						dateLbl.SetBinding(Label.TextProperty, "dt");
 						
@@ -22,7 +22,7 @@ namespace MelsaTra.Pages
 							View = new StackLayout {
 								VerticalOptions = LayoutOptions.StartAndExpand,
 								Spacing = 0,
-								Children = { nameLbl, dateLbl }
+								Children = { messageLbl, dateLbl }
 							}
 						};
 					})
@@ -34,7 +34,7 @@ namespace MelsaTra.Pages
 						Font = Font.BoldSystemFontOfSize(50),
 						HorizontalOptions = LayoutOptions.Center
 					},
-					l
+					listView
 				}
 			};
 		}

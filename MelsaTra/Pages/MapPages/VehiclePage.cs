@@ -45,11 +45,11 @@ namespace MelsaTra.Pages.MapPages
                 {
                     case "Show Location":
                         {
-                            var selectedVehilceId= ((decoratedClass)e.Item).id;
+                            var selectedVehicleId= ((decoratedClass)e.Item).id;
 
                             for (var i = 0; i < AppVars.locs.Count; i++)
                             {
-                                if (AppVars.locs[i].id == selectedVehilceId && AppVars.locs[i].type == "veh" && AppVars.locs[i].lat != null && AppVars.locs[i].lon != null)
+                                if (AppVars.locs[i].id == selectedVehicleId && AppVars.locs[i].type == "veh" && AppVars.locs[i].lat != null && AppVars.locs[i].lon != null)
                                 {
                                     // Same centring as the trailer list. Every matching entry
                                     // recentres in turn, and one with a null coordinate is passed
