@@ -41,7 +41,7 @@ namespace MelsaTra
 			Icon = new FileImageSource { File = "icon.png" }
 		};
 
-		public static readonly EndpointAddress EndPoint2 = new EndpointAddress(Environment.GetEnvironmentVariable("MELSATRA_SERVICE_URL") ?? "https://webservices.fleetportal.example/Service1.svc");
+		public static readonly EndpointAddress EndPoint = new EndpointAddress(Environment.GetEnvironmentVariable("MELSATRA_SERVICE_URL") ?? "https://webservices.fleetportal.example/Service1.svc");
 
 		public static fleetService.Service1Client client;
 		static AutoResetEvent _messageReceived;
@@ -71,7 +71,7 @@ namespace MelsaTra
 		{
 			// Every helper below goes through this one static client, so replacing it affects all
 			// calls.
-			client = new fleetService.Service1Client(CreateBasicHttp(), EndPoint2);
+			client = new fleetService.Service1Client(CreateBasicHttp(), EndPoint);
 	
 
 			// Restores the cached push token, so the login request can pass it to the server as
